@@ -32,7 +32,7 @@ namespace ELVAZO.NetworkClient.GalsaVan
 
             try
             {
-                string connectionString = string.Format(CultureInfo.InvariantCulture, "Provider={0}; Data Source={1};", oleDBProvider, sourceFileName);
+                string connectionString = string.Format(CultureInfo.InvariantCulture, ConnectionStringFormat, oleDBProvider, sourceFileName);
 
                 using (var dataConnection = new OleDbConnection(connectionString))
                 {
@@ -43,7 +43,7 @@ namespace ELVAZO.NetworkClient.GalsaVan
                     {
                         foreach (DataRow table in tables.Rows)
                         {
-                            string tableName = table["TABLE_NAME"].ToString();
+                            string tableName = SectionTableName(table["TABLE_NAME"].ToString());
 
                             // _K in der Tabelle entfernen
                             if (tableName.EndsWith("_K", StringComparison.OrdinalIgnoreCase))
@@ -65,11 +65,7 @@ namespace ELVAZO.NetworkClient.GalsaVan
                             ElvazoPlusLayoutSection posSection = null;
                             if (headerSection.RecordType == ElvazoPlusLayoutRecordType.Header)
                             {
-                                posSection = configuration.LoadSection(headerSection.Name, ElvazoPlusLayoutRecordType.Position);
-                                if (posSection == null)
-                                {
-                                    throw new NotSupportedException(string.Format(CultureInfo.CurrentUICulture, "Für Satzart '{0}' ist kein Positionssatz definiert!", headerSection.Name));
-                                }
+                                posSection = LoadPositionSection(configuration, headerSection);
 
                                 // Header rows are read from the "_K" table, position rows from the
                                 // matching "_P" table below.
@@ -145,11 +141,48 @@ namespace ELVAZO.NetworkClient.GalsaVan
         }
 
         /// <summary>
+        /// Positionssatz zu einem Kopfsatz aus der Konfiguration laden
+        /// </summary>
+        /// <param name="configuration">DIASPLUS.TXT Konfiguration</param>
+        /// <param name="headerSection">Sektion des Kopfsatzes</param>
+        /// <returns>Sektion des Positionssatzes</returns>
+        internal static ElvazoPlusLayoutSection LoadPositionSection(ElvazoPlusLayoutConfiguration configuration, ElvazoPlusLayoutSection headerSection)
+        {
+            ElvazoPlusLayoutSection posSection = configuration.LoadSection(headerSection.Name, ElvazoPlusLayoutRecordType.Position);
+            if (posSection == null)
+            {
+                throw new NotSupportedException(string.Format(CultureInfo.CurrentUICulture, "Für Satzart '{0}' ist kein Positionssatz definiert!", headerSection.Name));
+            }
+            return posSection;
+        }
+
+        /// <summary>
+        /// Verbindungstext für den OLE DB Provider ({0}) und die Quelldatei ({1})
+        /// </summary>
+        protected virtual string ConnectionStringFormat
+        {
+            get
+            {
+                return "Provider={0}; Data Source={1};";
+            }
+        }
+
+        /// <summary>
+        /// Name der Tabelle, wie er in der Satzart-Zuordnung verwendet wird
+        /// </summary>
+        /// <param name="schemaTableName">Tabellenname aus dem Schema der Datenquelle</param>
+        /// <returns>Tabellenname</returns>
+        protected virtual string SectionTableName(string schemaTableName)
+        {
+            return schemaTableName;
+        }
+
+        /// <summary>
         /// Tabellenname als Bezeichner in eckige Klammern setzen
         /// </summary>
         /// <param name="tableName">Name der Tabelle</param>
         /// <returns>Geklammerter Tabellenname</returns>
-        private static string QuoteTableName(string tableName)
+        protected virtual string QuoteTableName(string tableName)
         {
             // Brackets are removed from the name so it cannot close the bracket quoting early.
             return "[" + tableName.Replace("[", string.Empty).Replace("]", string.Empty) + "]";

@@ -5,6 +5,20 @@ using System.Data.OleDb;
 namespace ELVAZO.NetworkClient.GalsaVan
 {
     /// <summary>
+    /// Reader für einen Quell-Dateityp
+    /// </summary>
+    internal interface ISourceFileReader
+    {
+        /// <summary>
+        /// Lesen der Quell-Datei und konvertieren anhand der ElvazoPlus-Definition
+        /// </summary>
+        /// <param name="sourceFileName">Dateiname der Import-Datei</param>
+        /// <param name="configuration">DIASPLUS.TXT Konfiguration</param>
+        /// <returns>Import-Daten je Satzart, Schlüssel ist der Name der Satzart</returns>
+        Dictionary<string, SourceContent> ParseFile(string sourceFileName, ElvazoPlusLayoutConfiguration configuration);
+    }
+
+    /// <summary>
     /// Content of a source file for one record type
     /// </summary>
     internal class SourceContent
