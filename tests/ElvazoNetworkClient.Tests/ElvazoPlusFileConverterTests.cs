@@ -72,6 +72,8 @@ namespace ELVAZO.NetworkClient.Tests
         [InlineData("auftrag.csv", "AUFTRAG")]
         [InlineData("kunde.csv", "KUNDE")]
         [InlineData("import.xml", "AUFTRAG", "KUNDE")]
+        [InlineData("import.xlsx", "AUFTRAG", "KUNDE")]
+        [InlineData("import.accdb", "AUFTRAG", "KUNDE")]
         public void ConvertFile_WritesOneImportFilePerSection(string sourceFile, params string[] sections)
         {
             string[] importFiles = Convert(Layout, DataFile(sourceFile));
@@ -137,6 +139,11 @@ namespace ELVAZO.NetworkClient.Tests
             Assert.Contains("'DIASPLUS.TXT' kann nicht gelesen werden", Assert.Throws<NotSupportedException>(() => Convert(new[] { "* leer" }, DataFile("kunde.csv"))).Message);
             Assert.Contains("enthält keine verarbeitbaren Daten", Assert.Throws<NotSupportedException>(() => Convert(Layout, WriteSource("rechnung.csv", "RECHNUNG", "NUMMER", "1"))).Message);
             Assert.Contains("kann nicht gelesen werden", Assert.Throws<NotSupportedException>(() => Convert(Layout, WriteSource("kaputt.xml", "<Import>"))).Message);
+
+            // Layout nur mit dem Kopfsatz AUFTRAG, ohne Positionssatz
+            NotSupportedException noPositions = Assert.Throws<NotSupportedException>(() => Convert(Layout.Take(6).ToArray(), DataFile("import.accdb")));
+            Assert.Contains("kann nicht gelesen werden", noPositions.Message);
+            Assert.Contains("kein Positionssatz definiert", noPositions.InnerException.Message);
         }
     }
 }
