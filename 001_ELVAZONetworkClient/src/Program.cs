@@ -1,4 +1,5 @@
 using System;
+using ELVAZO.ILM.Common.Services.Log;
 using ELVAZO.NetworkClient.Controller;
 using ELVAZO.NetworkClient.DUCPAdapter;
 using System.IO;
@@ -17,7 +18,7 @@ namespace ELVAZO.NetworkClient
 {
 	internal static class Program
 	{
-		private static readonly ITelnoNoLog logger = TelnoNoLogger.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
+		private static readonly IElvazoClientLog logger = ElvazoClientLogger.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
 		/// <summary>
 		/// Der Haupteinstiegspunkt für die Anwendung.
 		/// </summary>
@@ -69,7 +70,7 @@ namespace ELVAZO.NetworkClient
 					string args_ = "";
 					if (args.Length == 1 && args[0].StartsWith("elvazo:"))
 					{
-						args_ = args[0].Substring(5).Replace("%20", " ");
+						args_ = args[0].Substring("elvazo://".Length).TrimEnd('/').Replace("%20", " ");
 					}
 					else
 					{
