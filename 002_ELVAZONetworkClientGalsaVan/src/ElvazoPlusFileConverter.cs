@@ -100,7 +100,7 @@ namespace ELVAZO.NetworkClient.GalsaVan
                             if (layoutSection != null)
                             {
                                 // create header line
-                                outputFile.WriteLine(layoutSection.Name.PadExactRight(10) + "ELVAZO-iS Datenimport".PadExactRight(20) + system.PadExactRight(20) + creationDate.ToString("yyyyMMddhhmmss", DateTimeFormatInfo.InvariantInfo));
+                                outputFile.WriteLine(layoutSection.Name.PadExactRight(10) + "ELVAZO-iS Datenimport".PadExactRight(20) + system.PadExactRight(20) + creationDate.ToString("yyyyMMddHHmmss", DateTimeFormatInfo.InvariantInfo));
 
                                 lastSection = layoutSection.Name;
                             }

@@ -50,20 +50,19 @@ namespace ELVAZO.NetworkClient.GalsaVan
                 else if (line.StartsWith("Dfilerec", StringComparison.OrdinalIgnoreCase) && section != null)
                 {
                     // record length
-                    section.RecordLength = Convert.ToInt32(line.Substring(30, 4).Trim(), CultureInfo.InvariantCulture);
+                    int recordLength = Convert.ToInt32(line.Substring(30, 4).Trim(), CultureInfo.InvariantCulture);
 
                     // record type
                     // Zusatz-Typ "Dfilerec_" speziell für K-Sätze und -Positionssätze 
                     if (line.StartsWith("Dfilerec_", StringComparison.OrdinalIgnoreCase) && section != null)
                     {
                         // A second "Dfilerec_" line in a section that is already a header starts a
-                        // new section with the same name and length, so the header and its
-                        // position layout become two entries that differ only in RecordType.
+                        // new section with the same name, so the header and its position layout
+                        // become two entries, each with the record length of its own line.
                         if (section.RecordType == ElvazoPlusLayoutRecordType.Header)
                         {
                             ElvazoPlusLayoutSection positionSection = new ElvazoPlusLayoutSection();
                             positionSection.Name = section.Name;
-                            positionSection.RecordLength = section.RecordLength;
 
                             section = positionSection;
                             sections.Add(section);
@@ -80,6 +79,7 @@ namespace ELVAZO.NetworkClient.GalsaVan
                             section.RecordType = ElvazoPlusLayoutRecordType.Position;
                         }
                     }
+                    section.RecordLength = recordLength;
                 }
                 #endregion
 

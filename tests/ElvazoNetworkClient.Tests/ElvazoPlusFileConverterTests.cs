@@ -10,13 +10,13 @@ namespace ELVAZO.NetworkClient.Tests
 {
     public class ElvazoPlusFileConverterTests : IDisposable
     {
-        private static readonly DateTime CreationDate = new DateTime(2024, 1, 15, 9, 30, 0);
+        private static readonly DateTime CreationDate = new DateTime(2024, 1, 15, 15, 30, 0);
 
         private static readonly Dictionary<string, string[]> ExpectedImportFiles = new Dictionary<string, string[]>
         {
             ["AUFTRAG"] = new[]
             {
-                "AUFTRAG   ELVAZO-iS DatenimporTEST                20240115093000",
+                "AUFTRAG   ELVAZO-iS DatenimporTEST                20240115153000",
                 "K4711    202401150000123450",
                 "PA-100     00003",
                 "PB-200     00012",
@@ -25,7 +25,7 @@ namespace ELVAZO.NetworkClient.Tests
             },
             ["KUNDE"] = new[]
             {
-                "KUNDE     ELVAZO-iS DatenimporTEST                20240115093000",
+                "KUNDE     ELVAZO-iS DatenimporTEST                20240115153000",
                 "001001Mustermann GmbH",
                 "001002Beispiel Handelsgese",
             },
@@ -96,6 +96,8 @@ namespace ELVAZO.NetworkClient.Tests
             ElvazoPlusLayoutSection position = configuration.LoadSection("auftrag", ElvazoPlusLayoutRecordType.Position);
             Assert.Equal(ElvazoPlusLayoutRecordType.Header, header.RecordType);
             Assert.Equal(ElvazoPlusLayoutRecordType.Position, position.RecordType);
+            Assert.Equal(40, header.RecordLength);
+            Assert.Equal(30, position.RecordLength);
             Assert.Equal(new[] { "NUMMER", "DATUM", "BETRAG" }, header.Fields.Select(x => x.Name));
             Assert.Equal(new[] { "ARTIKEL", "MENGE" }, position.Fields.Select(x => x.Name));
             Assert.Equal(ElvazoPlusLayoutFieldType.Alpha, header.Field("NUMMER").Type);
@@ -121,7 +123,7 @@ namespace ELVAZO.NetworkClient.Tests
 
             Convert(layout, source);
 
-            Assert.Equal(new[] { "FELDER    ELVAZO-iS DatenimporTEST                20240115093000", "        -00001ABCD", "20241231      AB" },
+            Assert.Equal(new[] { "FELDER    ELVAZO-iS DatenimporTEST                20240115153000", "        -00001ABCD", "20241231      AB" },
                 File.ReadAllLines(Path.Combine(targetDir, "FELDER"), Encoding.Default));
 
             foreach (string betrag in new[] { "zwölf", "123456" })
