@@ -35,7 +35,7 @@ namespace ELVAZO.NetworkClient.GalsaVan
             }
 
             // Import-Datei-Typ ist die Dateiendung (ohne Punkt in Großbuschstaben konvertiert)
-            string sourceFileType = Path.GetExtension(sourceFileName).Substring(1).ToUpperInvariant();
+            string sourceFileType = Path.GetExtension(sourceFileName).TrimStart('.').ToUpperInvariant();
 
             // Loader für die Quelldatei basierend auf der Dateierweiterung erstellen
             ISourceFileReader sourceReader = ElvazoPlusLayoutConfiguration.CreateSourceFileLoader(sourceFileType);
@@ -268,6 +268,7 @@ namespace ELVAZO.NetworkClient.GalsaVan
                     }
                 }
             }
+            rootEnumerator.Close();
             // An empty string means no ACE provider was found.
             return provider;
         }
