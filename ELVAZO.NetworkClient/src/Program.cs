@@ -58,31 +58,31 @@ namespace ELVAZO.NetworkClient
 			{
 				logger.Key("START SESSION");
 				DUCPAdapter.DUCPAdapter adapter = new DUCPAdapter.DUCPAdapter();
-				WindowsFormsView.WindowsFormsView temp = new WindowsFormsView.WindowsFormsView();
-				Controller.NetworkClientController model = new Controller.NetworkClientController();
+				WindowsFormsView.WindowsFormsView view = new WindowsFormsView.WindowsFormsView();
+				Controller.NetworkClientController controller = new Controller.NetworkClientController();
 
-				model.Adapter = adapter;
-				model.View = temp;
-				model.ResourceProvider = resourceProvider;
+				controller.Adapter = adapter;
+				controller.View = view;
+				controller.ResourceProvider = resourceProvider;
 
 				try
 				{
-					string args_ = "";
+					string programCall = "";
 					if (args.Length == 1 && args[0].StartsWith("elvazo:"))
 					{
-						args_ = args[0].Substring("elvazo://".Length).TrimEnd('/').Replace("%20", " ");
+						programCall = args[0].Substring("elvazo://".Length).TrimEnd('/').Replace("%20", " ");
 					}
 					else
 					{
-						args_ = Environment.CommandLine;
-						int index = args_.IndexOf(AppDomain.CurrentDomain.FriendlyName);
+						programCall = Environment.CommandLine;
+						int index = programCall.IndexOf(AppDomain.CurrentDomain.FriendlyName);
 						if (index > 0)
 						{
-							args_ = args_.Substring(index + AppDomain.CurrentDomain.FriendlyName.Length + 1).TrimStart();
+							programCall = programCall.Substring(index + AppDomain.CurrentDomain.FriendlyName.Length + 1).TrimStart();
 						}
 					}
 
-					model.StartProgram(args_);
+					controller.StartProgram(programCall);
 					logger.Key("END");
 				}
 				catch (Exception exception)
