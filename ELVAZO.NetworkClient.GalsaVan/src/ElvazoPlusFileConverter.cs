@@ -172,8 +172,8 @@ namespace ELVAZO.NetworkClient.GalsaVan
             string fieldValue = FormatFieldText(sourceField.Value, layoutField);
 
             // string aufteilen und formatiertes Feld dazwischenfügen
-            string before = originalString.Substring(0, layoutField.Start - 1) ?? "";
-            string after = originalString.Substring(layoutField.End) ?? "";
+            string before = originalString.Substring(0, layoutField.Start - 1);
+            string after = originalString.Substring(layoutField.End);
 
             return before + fieldValue + after;
         }
@@ -197,16 +197,16 @@ namespace ELVAZO.NetworkClient.GalsaVan
                 {
                     case ElvazoPlusLayoutFieldType.Date:
                         int dummyInt;
-                        DateTime dummyDateTime;
+                        DateTime parsedDate;
                         // An eight-digit integer is taken as already in yyyyMMdd form and passed
                         // through unchanged.
                         if (int.TryParse(fieldText, out dummyInt) && fieldText.Trim().Length == 8)
                         {
                             fieldValue = fieldText;
                         }
-                        else if (DateTime.TryParse(fieldText, out dummyDateTime))
+                        else if (DateTime.TryParse(fieldText, out parsedDate))
                         {
-                            fieldValue = dummyDateTime.ToString("yyyyMMdd", DateTimeFormatInfo.InvariantInfo);
+                            fieldValue = parsedDate.ToString("yyyyMMdd", DateTimeFormatInfo.InvariantInfo);
                         }
                         break;
                     case ElvazoPlusLayoutFieldType.Numeric:

@@ -72,7 +72,7 @@ namespace ELVAZO.NetworkClient.GalsaVan
         /// <returns>Nutzerfreundliche DarStellung des Feldes</returns>
         public override string ToString()
         {
-            return string.Format(CultureInfo.CurrentUICulture, "{0} - {1}, Position {2}, Länge {3}", Name, Type, Start, End - Start + 1);
+            return string.Format(CultureInfo.CurrentUICulture, "{0} - {1}, Position {2}, Länge {3}", Name, Type, Start, Length);
         }
     }
 }

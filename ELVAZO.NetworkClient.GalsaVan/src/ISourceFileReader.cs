@@ -191,15 +191,13 @@ namespace ELVAZO.NetworkClient.GalsaVan
                 {
                     if (!dataReader.IsDBNull(i))
                     {
-                        var targetValue = dataReader[i];
-                        record.AddField(fieldName, targetValue.ToString());
+                        record.AddField(fieldName, dataReader[i].ToString());
                     }
                 }
                 // section id according to position in data
                 if (fieldName.Equals("Id", StringComparison.OrdinalIgnoreCase))
                 {
-                    var targetValue = dataReader[i];
-                    sectionId = targetValue.ToString();
+                    sectionId = dataReader[i].ToString();
                 }
             }
             return sectionId;
